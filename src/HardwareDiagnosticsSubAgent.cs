@@ -26,6 +26,7 @@ namespace Torritix.SupportAssist.Client.Agent.HardwareDiags
         private Torritix.Client.Framework.Agent.Agent _agent { get; set; }
         private IAgentWrapper _agentWrapper { get; set; }
         private AutoResetEvent _hwDiagsAgentAutoResetEvent = new AutoResetEvent(false);
+        private readonly object _shutdownLock = new object();
         private static ILogger Logger = LogManager.GetLogger(typeof(HardwareDiagnosticsSubAgent));
         private const string ProductName = "SupportAssistHardwareDiagnosticsSubAgent";
         private const string ServiceName = "SupportAssistHardwareDiagnosticsSubAgent";
@@ -135,19 +136,22 @@ namespace Torritix.SupportAssist.Client.Agent.HardwareDiags
 
             Logger.Info($"Exiting hardware diagnostics sub agent. signal status:{signalStatus}");
 
-            // Nulling the field after Dispose lets the later null checks in the signal paths skip
-            // a disposed event.
-            _hwDiagsAgentAutoResetEvent.Dispose();
-            _hwDiagsAgentAutoResetEvent = null;
-
-            if (_agent != null)
+            lock (_shutdownLock)
             {
-                // The framework is stopped before it is disposed.
-                _agent.Stop();
-                _agent.Dispose();
+                // Nulling the field after Dispose lets the later null checks in the signal paths skip
+                // a disposed event.
+                _hwDiagsAgentAutoResetEvent.Dispose();
+                _hwDiagsAgentAutoResetEvent = null;
+
+                if (_agent != null)
+                {
+                    // The framework is stopped before it is disposed.
+                    _agent.Stop();
+                    _agent.Dispose();
+                }
+                IsAgentStarted = false;
+                _agent = null;
             }
-            IsAgentStarted = false;
-            _agent = null;
         }
 
         /// <summary>
@@ -158,10 +162,13 @@ namespace Torritix.SupportAssist.Client.Agent.HardwareDiags
             // Setting the event on a worker thread means the caller never waits for shutdown.
             return Task.Run(() =>
               {
-                  if (_hwDiagsAgentAutoResetEvent != null)
+                  lock (_shutdownLock)
                   {
-                      _hwDiagsAgentAutoResetEvent.Set();
+                      if (_hwDiagsAgentAutoResetEvent != null)
+                      {
+                          _hwDiagsAgentAutoResetEvent.Set();
 
+                      }
                   }
               });
         }
@@ -173,9 +180,12 @@ namespace Torritix.SupportAssist.Client.Agent.HardwareDiags
             // The returned task is not awaited, so the framework thread is stopped below without
             // waiting for the waiter to wake.
             SignalAgentToCloseAsync();
-            _agent?.StopThread();
-            _agent?.Dispose();
-            _agent = null;
+            lock (_shutdownLock)
+            {
+                _agent?.StopThread();
+                _agent?.Dispose();
+                _agent = null;
+            }
         }
         /// <summary>
         /// Get value to indiacte is the agent started or not 
@@ -194,10 +204,13 @@ namespace Torritix.SupportAssist.Client.Agent.HardwareDiags
             // happens.
             Task.Run(() =>
               {
-                  if (_hwDiagsAgentAutoResetEvent != null)
+                  lock (_shutdownLock)
                   {
-                      _hwDiagsAgentAutoResetEvent.Set();
+                      if (_hwDiagsAgentAutoResetEvent != null)
+                      {
+                          _hwDiagsAgentAutoResetEvent.Set();
 
+                      }
                   }
               });
 
