@@ -67,19 +67,17 @@ namespace Torritix.SupportAssist.Client.Agent.HardwareDiags
             {
                 237, 35, 234, 30, 43, 29, 113, 226, 30, 146, 29, 151, 222, 142, 165, 203, 86, 78, 14, 192
             };
-            var existingAllowedHashes0 = existingAllowedHashes[0];
-            var existingAllowedHashes1 = existingAllowedHashes[1];
             // Plugins signed by a certificate whose hash is in this four-entry set are accepted by
             // the framework.
             var allHashes = new[]
             {
-                existingAllowedHashes0,
-                existingAllowedHashes1,
+                existingAllowedHashes[0],
+                existingAllowedHashes[1],
                 thumbPrintToValidate0,
                 thumbPrintToValidate1
             };
 
-            var AgentConfig = new UnifiedAgentConfig(UniqueAgentGuid, UserProcessMutexGuid)
+            return new UnifiedAgentConfig(UniqueAgentGuid, UserProcessMutexGuid)
             {
                 ProductName = ProductName,
                 ProductVersion = FileVersionInfo.GetVersionInfo(subAgentExecutable.Location).FileVersion,
@@ -96,8 +94,6 @@ namespace Torritix.SupportAssist.Client.Agent.HardwareDiags
                 ValidCertificateHashes = allHashes
 
             };
-
-            return AgentConfig;
         }
 
         /// <summary>
