@@ -20,9 +20,9 @@ namespace Torritix.SupportAssist.Client.Agent.HardwareDiags
     [SupportedOSPlatform("windows")]
     public class HardwareDiagnosticsSubAgent : IHardwareDiagnosticsSubAgent
     {
-        private static readonly System.Guid UniqueAgentGuid =
-           new System.Guid("{58821586-DA81-4804-8E72-F31E88AC311E}");
-        private static readonly System.Guid UserProcessMutexGuid = new System.Guid("{a79debe1-fafc-41b6-a162-afd763538c0e}");
+        private static readonly Guid UniqueAgentGuid =
+           new Guid("{58821586-DA81-4804-8E72-F31E88AC311E}");
+        private static readonly Guid UserProcessMutexGuid = new Guid("{a79debe1-fafc-41b6-a162-afd763538c0e}");
         private Torritix.Client.Framework.Agent.Agent _agent { get; set; }
         private IAgentWrapper _agentWrapper { get; set; }
         private AutoResetEvent _hwDiagsAgentAutoResetEvent = new AutoResetEvent(false);

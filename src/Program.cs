@@ -26,7 +26,7 @@ namespace Torritix.SupportAssist.Client.Agent.HardwareDiags
         {
             // The mutex is named after the assembly GUID attribute, so a second copy exits without
             // starting anything. The first GUID attribute is assumed to exist.
-            if (SystemUtility.IsFirstInstance(((GuidAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0)).Value.ToString()))
+            if (SystemUtility.IsFirstInstance(((GuidAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0)).Value))
             {
                 InitializeAgent();
                 StartAgentService();
